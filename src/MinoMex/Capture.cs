@@ -287,6 +287,7 @@ namespace VelvaZo
             this.MinimizeBox = false;
             this.Name = TranslatedStrings.Capture;
             this.ShowInTaskbar = false;
+            this.StartPosition = System.Windows.Forms.FormStartPosition.Manual;
             this.SizeGripStyle = System.Windows.Forms.SizeGripStyle.Hide;
             this.Text = TranslatedStrings.Capture;
             this.TopMost = true;
