@@ -269,7 +269,7 @@ namespace VelvaZo
             this.lblbranchname.TabIndex = 4;
             this.lblbranchname.Text = "";
             this.lblbranchname.AutoEllipsis = true;
-            this.lblbranchname.MaximumSize = new System.Drawing.Size(100, 13);
+            this.lblbranchname.MaximumSize = new System.Drawing.Size(100, 0);
             // 
             // Capture
             // 

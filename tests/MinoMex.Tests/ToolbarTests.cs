@@ -46,7 +46,9 @@ namespace MinoMex.Tests
             using (MainProgram main = new MainProgram(capture))
             {
                 main.Send("branch Ideas");
-                Ui.PumpUntil(() => Ui.Find<Label>(capture, "lblbranchname").Text == "Ideas", "the branch name");
+                Label branch = Ui.Find<Label>(capture, "lblbranchname");
+                Ui.PumpUntil(() => branch.Text == "Ideas", "the branch name");
+                Assert.True(branch.Height >= branch.PreferredHeight, "the branch name fits its label");
                 main.Send("disable");
                 Ui.PumpUntil(() => !Ui.Button(capture, "capturePicture").Enabled && !Ui.Button(capture, "captureTextbtn").Enabled, "disabled buttons");
                 main.Send("unknown line");
