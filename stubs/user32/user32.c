@@ -18,13 +18,15 @@ typedef struct { unsigned cbSize; HWND hwnd; unsigned dwFlags, uCount, dwTimeout
 #define KEYEVENTF_KEYUP 2
 
 static Display *dpy;
+static XErrorHandler others;
 
-static int ignore_error(Display *d, XErrorEvent *e) { return 0; }
+/* A window that is gone answers nothing; errors on Mono's own connection go to Mono's handler. */
+static int ignore_error(Display *d, XErrorEvent *e) { return d == dpy || !others ? 0 : others(d, e); }
 
 static Display *display(void)
 {
     if (!dpy) {
-        XSetErrorHandler(ignore_error);
+        others = XSetErrorHandler(ignore_error);
         dpy = XOpenDisplay(NULL);
     }
     return dpy;

@@ -4,7 +4,6 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
-using System.Threading;
 using System.Windows.Forms;
 using VelvaZo;
 using VelvaZo.Properties;
@@ -18,6 +17,7 @@ namespace MinoMex.Tests
     {
         private HttpListener listener = new HttpListener();
         public string url;
+        public bool requested;
 
         public Page(string html)
         {
@@ -30,6 +30,7 @@ namespace MinoMex.Tests
             listener.BeginGetContext(result =>
             {
                 HttpListenerContext context = listener.EndGetContext(result);
+                requested = true;
                 if (html == null) return;
                 byte[] body = Encoding.UTF8.GetBytes(html);
                 context.Response.ContentType = "text/html; charset=utf-8";
@@ -142,7 +143,7 @@ namespace MinoMex.Tests
             using (MainProgram main = new MainProgram(capture))
             {
                 PreviewWindow preview = CaptureImage(capture);
-                Thread.Sleep(500);
+                Ui.PumpUntil(() => slow.requested, "the page request");
                 Assert.False(Save(preview).Enabled);
                 Ui.Find<Button>(preview, "stopbtn").PerformClick();
                 Assert.True(Save(preview).Enabled);
