@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.Drawing;
 using System.IO;
 using System.Net;
@@ -8,6 +9,7 @@ using System.Windows.Forms;
 using VelvaZo;
 using VelvaZo.Properties;
 using VelvaZo.TextCapture;
+using VelvaZo.WindowHandler;
 using Xunit;
 
 namespace MinoMex.Tests
@@ -19,7 +21,7 @@ namespace MinoMex.Tests
         public string url;
         public bool requested;
 
-        public Page(string html)
+        public Page(string html, string charset = "utf-8")
         {
             TcpListener free = new TcpListener(IPAddress.Loopback, 0);
             free.Start();
@@ -33,7 +35,7 @@ namespace MinoMex.Tests
                 requested = true;
                 if (html == null) return;
                 byte[] body = Encoding.UTF8.GetBytes(html);
-                context.Response.ContentType = "text/html; charset=utf-8";
+                context.Response.ContentType = "text/html; charset=" + charset;
                 context.Response.OutputStream.Write(body, 0, body.Length);
                 context.Response.Close();
             }, null);
@@ -91,6 +93,40 @@ namespace MinoMex.Tests
                     Assert.Equal(Color.White.ToArgb(), saved.GetPixel(30, 20).ToArgb());
                 }
                 Assert.True(preview.IsDisposed);
+            }
+        }
+
+        [Fact]
+        public void BuiltInBrowserRule_TakesUrlFromAddressBar()
+        {
+            InfoStrHandler.AddStrings();
+            using (Form browser = new Form())
+            {
+                TextBox address = new TextBox { Text = "http://localhost/maps" };
+                browser.Controls.Add(address);
+                browser.Show();
+                address.SelectAll();
+                // A window whose class can't be read matches no rule.
+                Assert.Equal(WindowType.Unknown, new Winfo(browser.Handle).type);
+                IntPtr top = browser.Handle;
+                while (FindWindow.GetParent(top) != IntPtr.Zero) top = FindWindow.GetParent(top);
+                Process.Start("xdotool", "set_window --class Chrome_WidgetWin_1 " + top).WaitForExit();
+
+                Assert.Equal("http://localhost/maps", new Winfo(browser.Handle).url);
+            }
+        }
+
+        [Fact]
+        public void PageWithUnknownCharset_StillGivesItsTitle()
+        {
+            Capture capture = Ui.StartToolbar();
+            Ui.LoadRules(BrowserRule);
+            using (Page page = new Page("<title>Mind maps</title>", "x-unknown"))
+            using (Xterm browser = new Xterm("FakeBrowser", page.url))
+            {
+                PreviewWindow preview = CaptureImage(capture);
+                Ui.PumpUntil(() => Save(preview).Enabled, "the page");
+                Assert.Equal("Mind maps", Field(preview, "titlebox"));
             }
         }
 

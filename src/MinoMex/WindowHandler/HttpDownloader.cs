@@ -77,7 +77,7 @@ namespace VelvaZo.WindowHandler
             memStream.Position = 0;
 
             string html;
-            using (var sr = new StreamReader(memStream, this.Encoding))
+            using (var sr = new StreamReader(memStream, this.Encoding ?? Encoding.UTF8))
             {
                 html = sr.ReadToEnd().Trim();
                 html = CheckMetaCharSetAndReEncode(memStream, html);

@@ -17,7 +17,7 @@ namespace VelvaZo.WindowHandler
     public class InfoStrHandler{
 
         public static string xmldatapath { get; set; }
-        private static List<InfoStrData> infostrings;
+        private static List<InfoStrData> infostrings = new List<InfoStrData>();
 
 #region Singleton
         private InfoStrHandler()
@@ -41,13 +41,13 @@ namespace VelvaZo.WindowHandler
         {
             infostrings = new List<InfoStrData>();
             // MOZILLA
-            infostrings.Add(new InfoStrData(WindowType.Browser, "MozillaWindowClass:setforeground:sendkey[^L]:clearclipboard:SENDKEY[^C]".ToLower()));
+            infostrings.Add(new InfoStrData(WindowType.Browser, "MozillaWindowClass:setforeground:sendkey[^L]:clearclipboard:SENDKEY[^C]:clipboard".ToLower()));
 
             // CHROME
-            infostrings.Add(new InfoStrData(WindowType.Browser, "Chrome_RenderWidgetHostHWND:setforeground:SENDKEY[^L]:clearclipboard:SENDKEY[^C]".ToLower()));
+            infostrings.Add(new InfoStrData(WindowType.Browser, "Chrome_RenderWidgetHostHWND:setforeground:SENDKEY[^L]:clearclipboard:SENDKEY[^C]:clipboard".ToLower()));
 
             // CHROME (newer window class)
-            infostrings.Add(new InfoStrData(WindowType.Browser, "chrome_widgetwin_1:setforeground:SENDKEY[^L]:clearclipboard:SENDKEY[^C]".ToLower()));
+            infostrings.Add(new InfoStrData(WindowType.Browser, "chrome_widgetwin_1:setforeground:SENDKEY[^L]:clearclipboard:SENDKEY[^C]:clipboard".ToLower()));
 
             // IE
             infostrings.Add(new InfoStrData(WindowType.BrowserExplorer, "IEFrame:GETFIRST:child[WorkerW]:child[ReBarWindow32]:child[Address Band Root]:child[Edit]:WM_GETTEXT".ToLower()));
@@ -64,10 +64,9 @@ namespace VelvaZo.WindowHandler
 
         public static void LoadInfostringFromXML()
         {
-            infostrings = new List<InfoStrData>();
-
             lock (infostrings)
             {
+                infostrings.Clear();
                 var settings = new XmlReaderSettings { DtdProcessing = DtdProcessing.Ignore, XmlResolver = null };
                 XDocument doc;
                 using (var reader = XmlReader.Create(xmldatapath, settings))
@@ -121,6 +120,7 @@ namespace VelvaZo.WindowHandler
         /*
          * Uses up to the shortest string and checks every character to make sure they are the same.
          * If one character isn't the same the str is not in the string.
+         * If str1 ends first, the class name in str2 must end there too.
          */
         private bool StartsMatch(string str1, string str2)
         {
@@ -136,7 +136,7 @@ namespace VelvaZo.WindowHandler
                     return false;
                 }
             }
-            return true;
+            return str1.Length >= str2.Length || str2[str1.Length] == ':';
         }
 
         // Attempts to copy ctrl+c, the first time or two doesnt work for some reason.
