@@ -68,8 +68,7 @@ namespace VelvaZo.WindowHandler
 
         public IntPtr GetWindow(Point point)
         {
-            IntPtr ptr = WindowFromPoint(point);
-            return ptr;
+            return WindowFromPoint(point);
         }
 
         public static string GetText(IntPtr handle)

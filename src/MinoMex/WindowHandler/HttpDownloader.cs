@@ -125,8 +125,7 @@ namespace VelvaZo.WindowHandler
                     .Match(node.OuterHtml);
                 if (contentTypeMatch.Success)
                 {
-                    string charset = contentTypeMatch.Groups["charset"].Value.ToLower() ?? "iso-8859-1";
-                    return charset;
+                    return contentTypeMatch.Groups["charset"].Value.ToLower() ?? "iso-8859-1";
                 }
             }
             return null;

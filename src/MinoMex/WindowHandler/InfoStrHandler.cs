@@ -248,8 +248,7 @@ namespace VelvaZo.WindowHandler
             string[] commandparam = new string[2];
             commandparam[0] = str;
             for (int i = 0; i < str.Length; i++){
-                char temp = str[i];
-                if (temp.Equals('[')){
+                if (str[i].Equals('[')){
                     commandparam[0] = str.Substring(0, i);
                     start = i + 1;
                 }

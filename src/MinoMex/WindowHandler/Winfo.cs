@@ -107,8 +107,7 @@ namespace VelvaZo.WindowHandler
             int x = rectangle.X + (Bounds.X + rectangle.Width / 2);
             int y = rectangle.Y + (Bounds.Y + rectangle.Height / 2);
             Point clickedPoint = new Point(x, y);
-            IntPtr pointer = FindWindow.WindowFromPoint(clickedPoint);
-            this.pointer = pointer;
+            this.pointer = FindWindow.WindowFromPoint(clickedPoint);
         }
 
         public Winfo(IntPtr pointer)
