@@ -17,9 +17,9 @@ namespace VelvaZo
             InitializeComponent();
             AutoScaleMode = AutoScaleMode.None;
             this.Font = new System.Drawing.Font("Arial", 14, FontStyle.Bold, GraphicsUnit.Pixel);
-            var labelPointer = label2.Location;
-            labelPointer.X = labelPointer.X + label2.Width;
-            lblbranchname.Location = labelPointer;
+            var labelLocation = label2.Location;
+            labelLocation.X = labelLocation.X + label2.Width;
+            lblbranchname.Location = labelLocation;
             commclass = new CommClass(this);
 
             Rectangle workingArea = Screen.GetWorkingArea(this);

@@ -92,7 +92,7 @@ namespace VelvaZo.WindowHandler
         {
             lock (infostrings)
             {
-                string str = GetWindowString(pointer).ToLower();
+                string str = GetWindowClassName(pointer).ToLower();
                 for (int i = 0; i < infostrings.Count; i++)
                 {
                     if (StartsMatch(str, infostrings[i].infostring))
@@ -110,11 +110,11 @@ namespace VelvaZo.WindowHandler
 
         public static int infostrlength = 1024;
 
-        private string GetWindowString(IntPtr pointer)
+        private string GetWindowClassName(IntPtr pointer)
         {
-            StringBuilder windowname = new StringBuilder(infostrlength);
-            FindWindow.GetClassName(pointer, windowname, infostrlength);
-            return windowname.ToString().ToLower();
+            StringBuilder classname = new StringBuilder(infostrlength);
+            FindWindow.GetClassName(pointer, classname, infostrlength);
+            return classname.ToString().ToLower();
         }
 
         /*
@@ -159,9 +159,9 @@ namespace VelvaZo.WindowHandler
             return idata;
         }
 
-        public string ParseInfoString(string infostrings, IntPtr pointer)
+        public string ParseInfoString(string infostring, IntPtr pointer)
         {
-            string[] strings = infostrings.Split(':');
+            string[] strings = infostring.Split(':');
 
             for (int i = 1; i < strings.Length; i++)
             {
